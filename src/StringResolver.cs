@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -67,6 +68,18 @@ internal static partial class StringResolver
 			return text;
 		}
 		return StringResolver.GetString(id, true);
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private static string GetString(int id, bool addToCache)
+	{
+		// The string table is not part of the sources, so the id itself stands for its text.
+		string text = id.ToString(CultureInfo.InvariantCulture);
+		if (addToCache)
+		{
+			StringResolver.cache[id] = text;
+		}
+		return text;
 	}
 
 	private static AssemblyName GetAssemblyName(Assembly assembly)
@@ -201,5 +214,13 @@ internal static partial class StringResolver
 		private Stream stream;
 
 		private byte[] buffer;
+	}
+
+	[Flags]
+	private enum LoadFlags
+	{
+		Reflected = 1,
+		Trusted = 2,
+		Untrusted = 4
 	}
 }
