@@ -2,11 +2,11 @@
 // uses. It reads a feed <item><version>…</version><url>…</url></item> and offers a newer version.
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -43,7 +43,8 @@ namespace AutoUpdaterDotNET
 			{
 				return;
 			}
-			SynchronizationContext context = SynchronizationContext.Current;
+			// The check and its prompt run off the window's thread, so they neither block the window nor keep
+			// it open: when it closes, the program ends and the prompt with it.
 			Task.Run(() =>
 			{
 				XElement item;
@@ -63,18 +64,21 @@ namespace AutoUpdaterDotNET
 				}
 				if (program != null && version > program.Version)
 				{
-					context.Post(state => AutoUpdater.Offer(program.Version, version, (string)item.Element("url"), remindFile), null);
+					AutoUpdater.Offer(program.Version, version, (string)item.Element("url"), remindFile);
 				}
 			});
 		}
 
 		private static void Offer(Version current, Version version, string url, string remindFile)
 		{
-			string question = "Version " + version + " is available; this is " + current + ". Update now?\nNo: remind me in " + AutoUpdater.RemindLaterAt + " " + AutoUpdater.RemindLaterTimeSpan + ".";
-			if (MessageBox.Show(question, "Update", MessageBoxButtons.YesNo) != DialogResult.Yes)
+			int answer = AutoUpdater.Ask("Version " + version + " is available; this is " + current + ". Update now, or be reminded in " + AutoUpdater.RemindLaterAt + " " + AutoUpdater.RemindLaterTimeSpan + "?", "Now", "Later");
+			if (answer == 1)
 			{
 				Directory.CreateDirectory(Path.GetDirectoryName(remindFile));
 				File.WriteAllText(remindFile, DateTime.UtcNow.AddMinutes(AutoUpdater.RemindLaterAt * (int)AutoUpdater.RemindLaterTimeSpan).ToString("o"));
+			}
+			if (answer != 0)
+			{
 				return;
 			}
 			string installer = Path.Combine(Path.GetTempPath(), Path.GetFileName(new Uri(url).LocalPath));
@@ -88,10 +92,32 @@ namespace AutoUpdaterDotNET
 			}
 			catch (Exception e)
 			{
-				MessageBox.Show("The update cannot be started: " + e.Message, "Update");
+				AutoUpdater.Ask("The update cannot be started: " + e.Message, "OK");
 				return;
 			}
 			Environment.Exit(0);
+		}
+
+		// Shows text with a button a choice and gives back the index of the one clicked, -1 if none. The
+		// prompt is not modal, as a message box would be: that would keep the window from closing itself.
+		private static int Ask(string text, params string[] choices)
+		{
+			int answer = -1;
+			Form prompt = new Form { Text = "Update", ClientSize = new Size(440, 100), StartPosition = FormStartPosition.CenterScreen };
+			prompt.Controls.Add(new Label { Text = text, Bounds = new Rectangle(10, 10, 420, 45) });
+			for (int i = 0; i < choices.Length; i++)
+			{
+				int choice = i;
+				Button button = new Button { Text = choices[i], Bounds = new Rectangle(10 + 90 * i, 65, 80, 25) };
+				button.Click += (sender, e) =>
+				{
+					answer = choice;
+					prompt.Close();
+				};
+				prompt.Controls.Add(button);
+			}
+			Application.Run(prompt);
+			return answer;
 		}
 	}
 }
