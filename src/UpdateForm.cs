@@ -35,7 +35,7 @@ public sealed class UpdateForm : Form
 		AutoUpdater.Start(this.updateUrl, null);
 		this.versionLabel.Text = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 		// 30000 ms is 30 s. The form closes then whether or not the update check has finished.
-		this.closeTimer = new Timer();
+		this.closeTimer = new Timer(this.components);
 		this.closeTimer.Interval = 30000;
 		this.closeTimer.Tick += this.CloseTimer_Tick;
 		this.closeTimer.Start();
@@ -59,6 +59,7 @@ public sealed class UpdateForm : Form
 
 	private void InitializeComponent()
 	{
+		this.components = new Container();
 		ComponentResourceManager resources = new ComponentResourceManager(typeof(UpdateForm));
 		this.titleLabel = new Label();
 		this.versionLabel = new Label();
