@@ -113,13 +113,13 @@ internal static partial class StringResolver
 	{
 		// The index is advanced before the read, so the first frame checked is the one above the
 		// given index.
-		StackFrame frame = stackTrace.GetFrame(index = index + 1);
+		StackFrame frame = stackTrace.GetFrame(++index);
 		Assembly assembly = (frame != null) ? frame.GetMethod()?.DeclaringType?.Assembly : null;
 		if (assembly != null)
 		{
 			AssemblyName name = StringResolver.GetAssemblyName(assembly);
-			byte[] array = StringResolver.GetPublicKeyToken(name);
-			if (array != null && array.Length == 8 && array[0] == 183 && array[7] == 137)
+			byte[] token = StringResolver.GetPublicKeyToken(name);
+			if (token != null && token.Length == 8 && token[0] == 183 && token[7] == 137)
 			{
 				return true;
 			}
@@ -128,7 +128,7 @@ internal static partial class StringResolver
 		// assembly, or false when the stack runs out.
 		for (;;)
 		{
-			frame = stackTrace.GetFrame(index = index + 1);
+			frame = stackTrace.GetFrame(++index);
 			if (frame == null)
 			{
 				return false;
